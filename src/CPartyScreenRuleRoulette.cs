@@ -1,7 +1,6 @@
 using System;
 using VocaluxeLib.Draw;
 using VocaluxeLib.Menu;
-using VocaluxeLib.Menu.SingNotes;
 using VocaluxeLib.Songs;
 
 namespace VocaluxeLib.PartyModes.RuleRoulette
