@@ -826,7 +826,7 @@ namespace VocaluxeLib.PartyModes.RuleRoulette
             }
 
             bool wholeRoundMedley = duel.Rule == ERule.Medley;
-            bool underCurse = duel.Rule == ERule.NoNet || duel.Rule == ERule.Blitz;
+            bool underCurse = duel.Rule == ERule.ShortSong || duel.Rule == ERule.Blitz;
 
             foreach (int songId in songIds)
             {
@@ -834,7 +834,7 @@ namespace VocaluxeLib.PartyModes.RuleRoulette
                 EGameMode voiceOption;
 
                 // Order of precedence: the medley rule forces medley on every song, then duets
-                // always sing as duets, then NoNet and Blitz use a short song where one exists,
+                // always sing as duets, then ShortSong and Blitz use a short song where one exists,
                 // then the configured mode if the song supports it, else normal.
                 if (wholeRoundMedley)
                     voiceOption = EGameMode.TR_GAMEMODE_MEDLEY;
