@@ -122,6 +122,8 @@ namespace Host
             _Sort();
             CBase.Songs.SetCategory(_Category);
             _Cursor = 0;
+            if (_Category >= 0 && _Options.Selection.RandomOnly)
+                _PickRandom();
         }
 
         /// <summary>

@@ -17,9 +17,12 @@ namespace RuleRoulette.Tests
     /// </summary>
     internal static class CPlay
     {
+        public static readonly string SampleData = Path.Combine(AppContext.BaseDirectory, "data");
+        public static string DataFolder = SampleData;
+
         public static CPartyModeRuleRoulette Start()
         {
-            var mode = (CPartyModeRuleRoulette)CHost.Start(Path.Combine(AppContext.BaseDirectory, "data"));
+            var mode = (CPartyModeRuleRoulette)CHost.Start(DataFolder);
             CBase.Game.Seed(7);
             return mode;
         }

@@ -160,8 +160,7 @@ namespace RuleRoulette.Tests
             CPartyModeRuleRoulette mode = CPlay.StartGame(2, 1, new[] { ERule.NoNet });
             CPlay.Duel("5000 6000");
             string print = CHost.Print();
-            Assert.Contains("Champion", print);
-            Assert.Contains(CBase.Profiles.GetPlayerName(mode.GameData.Duels[0].Players[1].ProfileId, 0), print);
+            Assert.Contains("Champion\n" + CBase.Profiles.GetPlayerName(mode.GameData.Duels[0].Players[1].ProfileId, 0) + "\n", print);
             Assert.Contains("*[Exit]", print);
             Assert.False(CHost.HandleLine("Enter"));
         }

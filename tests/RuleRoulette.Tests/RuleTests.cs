@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Host;
 using VocaluxeLib;
@@ -137,14 +138,30 @@ namespace RuleRoulette.Tests
         [Fact]
         public void EveryPlayerSingsAboutEquallyOften()
         {
-            for (var players = 2; players <= 4; players++)
-            for (var songs = 1; songs <= 4; songs++)
+            // The sample data with more profiles than it has.
+            CPlay.DataFolder = Path.Combine(Path.GetTempPath(), "RuleRouletteTests");
+            foreach (string file in Directory.GetFiles(CPlay.SampleData, "*", SearchOption.AllDirectories))
             {
-                CPartyModeRuleRoulette mode = CPlay.StartGame(players, songs, new[] { ERule.NoNet });
-                int[] counts = mode.GameData.Players.Select(player => mode.GameData.Duels.Count(duel => duel.Players.Contains(player))).ToArray();
-                Assert.Equal((players * songs + 1) / 2, mode.GameData.Duels.Count);
-                Assert.True(counts.Max() - counts.Min() <= 1, players + " players, " + songs + " songs: " + string.Join(",", counts));
-                Assert.All(mode.GameData.Duels, duel => Assert.NotSame(duel.Players[0], duel.Players[1]));
+                string copy = Path.Combine(CPlay.DataFolder, Path.GetRelativePath(CPlay.SampleData, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy, true);
+            }
+            File.WriteAllLines(Path.Combine(CPlay.DataFolder, "profiles.txt"), Enumerable.Range(1, 7).Select(i => "Singer " + i));
+            try
+            {
+                for (var players = 2; players <= 7; players++)
+                for (var songs = 1; songs <= 4; songs++)
+                {
+                    CPartyModeRuleRoulette mode = CPlay.StartGame(players, songs, new[] { ERule.NoNet });
+                    int[] counts = mode.GameData.Players.Select(player => mode.GameData.Duels.Count(duel => duel.Players.Contains(player))).ToArray();
+                    Assert.Equal((players * songs + 1) / 2, mode.GameData.Duels.Count);
+                    Assert.True(counts.Max() - counts.Min() <= 1, players + " players, " + songs + " songs: " + string.Join(",", counts));
+                    Assert.All(mode.GameData.Duels, duel => Assert.NotSame(duel.Players[0], duel.Players[1]));
+                }
+            }
+            finally
+            {
+                CPlay.DataFolder = CPlay.SampleData;
             }
         }
 
