@@ -127,6 +127,7 @@ namespace RuleRoulette.Tests
             CPlay.StartGame(2, 1, new[] { ERule.Medley });
             Assert.StartsWith("CScreenSing", CPlay.Run("Enter", "wait 800", "Enter"));
             Assert.Equal(3, CBase.Game.GetNumSongs());
+            Assert.All(Enumerable.Range(0, 3), round => Assert.Equal(EGameMode.TR_GAMEMODE_MEDLEY, CBase.Game.GetGameMode(round)));
 
             CPlay.StartGame(2, 1, new[] { ERule.GoldRush });
             CPlay.Run("Enter", "wait 800", "Enter");

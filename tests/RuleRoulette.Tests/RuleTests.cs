@@ -181,10 +181,6 @@ namespace RuleRoulette.Tests
                 CPlay.Run("Enter", "wait 800", "Enter", "type " + search, "Enter", "Enter");
                 Assert.Equal((rule, search, gameMode), (rule, search, CBase.Game.GetGameMode(0)));
             }
-
-            CPlay.StartGame(2, 1, new[] { ERule.Medley });
-            CPlay.Run("Enter", "wait 800", "Enter");
-            Assert.All(Enumerable.Range(0, 3), round => Assert.Equal(EGameMode.TR_GAMEMODE_MEDLEY, CBase.Game.GetGameMode(round)));
         }
 
         [Fact]
