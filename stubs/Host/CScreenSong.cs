@@ -18,6 +18,10 @@ namespace Host
         /// -1 while the categories are listed.
         /// </summary>
         private int _Category = -1;
+        /// <summary>
+        /// The open category's name, kept while a search leaves none of its songs.
+        /// </summary>
+        private string _CategoryName;
         private int _Cursor;
 
         public CScreenSong(CPartyMode partyMode)
@@ -38,6 +42,7 @@ namespace Host
             _Sort();
             // Without tabs one category holds all songs, so it is open at once.
             _Category = _HasTabs() ? _Options.Selection.CategoryIndex : 0;
+            _CategoryName = null;
             CBase.Songs.SetCategory(_Category);
             _Cursor = 0;
             if (_Options.Selection.SelectNextRandomSong)
@@ -78,7 +83,7 @@ namespace Host
                 case Keys.Escape:
                     if (_Category >= 0 && _HasTabs() && _Options.Selection.CategoryChangeAllowed)
                     {
-                        _Cursor = _Category;
+                        _Cursor = Math.Min(_Category, CBase.Songs.GetCategoryNames().Count - 1);
                         _Category = -1;
                         CBase.Songs.SetCategory(-1);
                         _PartyMode.OnCategoryChange(-1, ref _Options);
@@ -117,9 +122,17 @@ namespace Host
 
         private void _Search(string searchString)
         {
+            List<string> categories = CBase.Songs.GetCategoryNames();
+            if (_Category >= 0 && _Category < categories.Count)
+                _CategoryName = categories[_Category];
             _PartyMode.SetSearchString(searchString, searchString.Length > 0);
             _Options = _PartyMode.GetScreenSongOptions();
             _Sort();
+            // The search may drop categories before the open one, so it is found again by its name;
+            // where none of its songs match, an index past the list shows it without songs.
+            categories = CBase.Songs.GetCategoryNames();
+            if (_Category >= 0)
+                _Category = categories.Contains(_CategoryName) ? categories.IndexOf(_CategoryName) : categories.Count;
             CBase.Songs.SetCategory(_Category);
             _Cursor = 0;
             if (_Category >= 0 && _Options.Selection.RandomOnly)
@@ -157,7 +170,7 @@ namespace Host
             else
             {
                 List<string> categories = CBase.Songs.GetCategoryNames();
-                lines.Add("Category: " + (_Category < categories.Count ? categories[_Category] : "-") +
+                lines.Add("Category: " + (_Category < categories.Count ? categories[_Category] : _CategoryName ?? "-") +
                           (_Options.Selection.RandomOnly ? " (random song)" : string.Empty));
                 entries = CBase.Songs.GetVisibleSongs().Select(song => song.Artist + " - " + song.Title).ToList();
             }

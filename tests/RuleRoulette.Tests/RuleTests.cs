@@ -201,10 +201,12 @@ namespace RuleRoulette.Tests
             Assert.Contains("Duo Nova", print);
             Assert.DoesNotContain("Copper Hill", print);
 
-            // A locked category: the song selection opens in it and can't leave it.
-            CPlay.StartGame(2, 1, new[] { ERule.NoNet }, null, "Right");
-            CPlay.Run("Enter", "wait 800", "Enter", "Escape", "Enter");
-            Assert.Equal("Copper Hill", CBase.Game.GetSong(0).Artist);
+            // A locked category: the song selection opens in it and can't leave it, not even by a
+            // search that none of its songs match.
+            CPlay.StartGame(2, 1, new[] { ERule.NoNet }, null, "Right", "Down", "Right");
+            Assert.Contains("Category: Folk", CPlay.Run("Enter", "wait 800", "Enter", "Escape", "type o", "Enter"));
+            CPlay.Run("Back", "Enter");
+            Assert.Equal("Mira Vale", CBase.Game.GetSong(0).Artist);
 
             // A playlist.
             CPlay.StartGame(2, 1, new[] { ERule.NoNet }, null, "Right", "Right");
