@@ -19,7 +19,7 @@ namespace Host
         /// </summary>
         private int _Category = -1;
         /// <summary>
-        /// The open category's name, kept while a search leaves none of its songs.
+        /// The open category's name, kept while a search or the duet filter leaves none of its songs.
         /// </summary>
         private string _CategoryName;
         private int _Cursor;
@@ -39,11 +39,14 @@ namespace Host
         {
             base.OnShow();
             _Options = _PartyMode.GetScreenSongOptions();
-            _Sort();
             // Without tabs one category holds all songs, so it is open at once.
             _Category = _HasTabs() ? _Options.Selection.CategoryIndex : 0;
             _CategoryName = null;
-            CBase.Songs.SetCategory(_Category);
+            // The party mode counts its category among all songs under its sorting, with no search and
+            // no duet filter, so it is named there before the screen's own sort.
+            CBase.Songs.SortSongs(_Options.Sorting.SongSorting, _Options.Sorting.Tabs, _Options.Sorting.IgnoreArticles,
+                                  string.Empty, EDuetOptions.All, -1);
+            _Sort();
             _Cursor = 0;
             if (_Options.Selection.SelectNextRandomSong)
                 _PickRandom();
@@ -114,26 +117,29 @@ namespace Host
             return _Options.Sorting.Tabs == EOffOn.TR_CONFIG_ON && _Options.Sorting.SongSorting != ESongSorting.TR_CONFIG_NONE;
         }
 
+        /// <summary>
+        /// Sorts by the options. The search or the duet filter may drop categories before the open one,
+        /// so it is found again by its name; where none of its songs are left, an index past the list
+        /// shows it without songs.
+        /// </summary>
         private void _Sort()
-        {
-            CBase.Songs.SortSongs(_Options.Sorting.SongSorting, _Options.Sorting.Tabs, _Options.Sorting.IgnoreArticles,
-                                  _Options.Sorting.SearchString ?? string.Empty, _Options.Sorting.DuetOptions, _Options.Sorting.FilterPlaylistId);
-        }
-
-        private void _Search(string searchString)
         {
             List<string> categories = CBase.Songs.GetCategoryNames();
             if (_Category >= 0 && _Category < categories.Count)
                 _CategoryName = categories[_Category];
-            _PartyMode.SetSearchString(searchString, searchString.Length > 0);
-            _Options = _PartyMode.GetScreenSongOptions();
-            _Sort();
-            // The search may drop categories before the open one, so it is found again by its name;
-            // where none of its songs match, an index past the list shows it without songs.
+            CBase.Songs.SortSongs(_Options.Sorting.SongSorting, _Options.Sorting.Tabs, _Options.Sorting.IgnoreArticles,
+                                  _Options.Sorting.SearchString ?? string.Empty, _Options.Sorting.DuetOptions, _Options.Sorting.FilterPlaylistId);
             categories = CBase.Songs.GetCategoryNames();
             if (_Category >= 0)
                 _Category = categories.Contains(_CategoryName) ? categories.IndexOf(_CategoryName) : categories.Count;
             CBase.Songs.SetCategory(_Category);
+        }
+
+        private void _Search(string searchString)
+        {
+            _PartyMode.SetSearchString(searchString, searchString.Length > 0);
+            _Options = _PartyMode.GetScreenSongOptions();
+            _Sort();
             _Cursor = 0;
             if (_Category >= 0 && _Options.Selection.RandomOnly)
                 _PickRandom();

@@ -200,6 +200,11 @@ namespace RuleRoulette.Tests
             print = CPlay.Run("Enter", "wait 800", "Enter");
             Assert.Contains("Duo Nova", print);
             Assert.DoesNotContain("Copper Hill", print);
+            // The party's category, Pop by genre, is opened by its name under the duet filter.
+            CPlay.StartGame(2, 1, new[] { ERule.DuetOnly }, null, "Right", "Down", "Right", "Down", "Right", "Right");
+            Assert.Contains("Category: Pop", CPlay.Run("Enter", "wait 800", "Enter"));
+            CPlay.Run("Enter");
+            Assert.Equal("Two Voices", CBase.Game.GetSong(0).Title);
 
             // A locked category: the song selection opens in it and can't leave it, not even by a
             // search that none of its songs match.
