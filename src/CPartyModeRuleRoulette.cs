@@ -932,8 +932,11 @@ namespace VocaluxeLib.PartyModes.RuleRoulette
             }
 
             // The weaker player must be found before the table points below change, so the
-            // standing before this duel counts.
-            CRoulettePlayer? weaker = currentDuel.Rule == ERule.Underdog ? _GetWeaker(currentDuel) : null;
+            // standing before this duel counts. Players level on both values have no weaker one,
+            // so _GetWeaker's random tie-break, meant for UnderdogChoice's chooser, is not used.
+            bool level = currentDuel.Players[0].TablePoints == currentDuel.Players[1].TablePoints &&
+                         currentDuel.Players[0].SingPoints == currentDuel.Players[1].SingPoints;
+            CRoulettePlayer? weaker = currentDuel.Rule == ERule.Underdog && !level ? _GetWeaker(currentDuel) : null;
             _Award(currentDuel, metric, weaker);
 
             for (int j = 0; j < PlayersPerDuel; j++)

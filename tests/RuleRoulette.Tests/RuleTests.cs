@@ -58,8 +58,10 @@ namespace RuleRoulette.Tests
             }
 
             mode = CPlay.StartGame(2, 3, new[] { ERule.Underdog });
-            CPlay.Duel("6000 5000");
-            CRoulettePlayer behind = mode.GameData.LastDuel.Players[1];
+            CPlay.Duel("5000 6000");
+            // Level before the first duel, so the winner was not behind.
+            Assert.Equal(2, mode.GameData.LastDuel.Awarded[1]);
+            CRoulettePlayer behind = mode.GameData.LastDuel.Players[0];
             foreach (int award in new[] { 3, 2 })
             {
                 CPlay.Duel(mode.CurrentDuel.Players[0] == behind ? "9000 1000" : "1000 9000");
