@@ -1,7 +1,5 @@
 using System;
-using VocaluxeLib.Draw;
 using VocaluxeLib.Menu;
-using VocaluxeLib.Songs;
 
 namespace VocaluxeLib.PartyModes.RuleRoulette
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using VocaluxeLib;
 using VocaluxeLib.Menu;
 
 namespace VocaluxeLib.PartyModes.RuleRoulette
@@ -602,7 +601,7 @@ namespace VocaluxeLib.PartyModes.RuleRoulette
             var elapsed = _AnimTimer.ElapsedMilliseconds;
             // Scales from 0.3 up to 1 over 700 ms, with overshoot. At 560 ms (t=0.8) it is 0.3 +
             // 0.7 * 1.0465, about 1.03.
-            var pop = elapsed < _PopDuration ? 0.3f + 0.7f * _EaseOutBack(elapsed / (float)_PopDuration) : 1f;
+            var pop = elapsed < _PopDuration ? 0.3f + 0.7f * _EaseOutBack(elapsed / _PopDuration) : 1f;
             _Texts[_TextLastResult].Font.Height = _LastResultHeight * (_ShowNewResult ? pop : 1f);
 
             if (_PartyMode.IsFinished)
