@@ -13,8 +13,7 @@ namespace VocaluxeLib.PartyModes.RuleRoulette
     /// </summary>
     public sealed class CPartyModeRuleRoulette : CPartyMode
     {
-        private enum
-            EStage
+        private enum EStage
         {
             Config,
             Rules,
@@ -24,7 +23,7 @@ namespace VocaluxeLib.PartyModes.RuleRoulette
             SongSelection,
             Singing,
             DirectSinging
-        } ;
+        }
 
         public struct SData
         {
