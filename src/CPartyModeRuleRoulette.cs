@@ -823,28 +823,28 @@ namespace VocaluxeLib.PartyModes.RuleRoulette
             }
 
             bool wholeRoundMedley = duel.Rule == ERule.Medley;
-            bool underCurse = duel.Rule == ERule.ShortSong || duel.Rule == ERule.Blitz;
+            bool shortVersion = duel.Rule == ERule.ShortSong || duel.Rule == ERule.Blitz;
 
             foreach (int songId in songIds)
             {
                 CSong song = CBase.Songs.GetSongById(songId);
-                EGameMode voiceOption;
+                EGameMode gameMode;
 
                 // Order of precedence: the medley rule forces medley on every song, then duets
                 // always sing as duets, then ShortSong and Blitz use a short song where one exists,
                 // then the configured mode if the song supports it, else normal.
                 if (wholeRoundMedley)
-                    voiceOption = EGameMode.TR_GAMEMODE_MEDLEY;
+                    gameMode = EGameMode.TR_GAMEMODE_MEDLEY;
                 else if (song.IsDuet)
-                    voiceOption = EGameMode.TR_GAMEMODE_DUET;
-                else if (underCurse && song.IsGameModeAvailable(EGameMode.TR_GAMEMODE_SHORTSONG))
-                    voiceOption = EGameMode.TR_GAMEMODE_SHORTSONG;
+                    gameMode = EGameMode.TR_GAMEMODE_DUET;
+                else if (shortVersion && song.IsGameModeAvailable(EGameMode.TR_GAMEMODE_SHORTSONG))
+                    gameMode = EGameMode.TR_GAMEMODE_SHORTSONG;
                 else if (song.IsGameModeAvailable(GameData.GameMode))
-                    voiceOption = GameData.GameMode;
+                    gameMode = GameData.GameMode;
                 else
-                    voiceOption = EGameMode.TR_GAMEMODE_NORMAL;
+                    gameMode = EGameMode.TR_GAMEMODE_NORMAL;
 
-                CBase.Game.AddSong(songId, voiceOption);
+                CBase.Game.AddSong(songId, gameMode);
             }
 
             return true;
