@@ -421,10 +421,9 @@ namespace VocaluxeLib.PartyModes.RuleRoulette
                 // The chosen song is marked sung first, so the extra song is taken from the other
                 // unsung songs whenever enough remain.
                 _SungSongs.Add(songId);
-                // If the source has no non-duet songs, this is empty and only the chosen song is
-                // sung.
-                List<int> additional = _PickSongs(song => !song.IsDuet, 1);
-                songIds.AddRange(additional);
+                // If the source has no non-duet songs, the pick is empty and only the chosen song
+                // is sung.
+                songIds.AddRange(_PickSongs(song => !song.IsDuet, 1));
             }
 
             _PrepareRound(songIds.ToArray());
