@@ -168,7 +168,7 @@ namespace VocaluxeLib.PartyModes.RuleRoulette
                 PlaylistId = 0,
                 CategoryIndex = 0,
                 GameMode = EGameMode.TR_GAMEMODE_NORMAL,
-                NumMedleySongs = 3,
+                NumMedleySongs = MedleySongs,
                 Players = new List<CRoulettePlayer>(),
                 Duels = new List<CRouletteDuel>(),
                 Wheel = new List<ERule>(),
@@ -495,7 +495,7 @@ namespace VocaluxeLib.PartyModes.RuleRoulette
                 return first.SingPoints < second.SingPoints ? first : second;
 
             // A random tie-break when both values are equal.
-            return duel.Players[CBase.Game.GetRandom(2)];
+            return duel.Players[CBase.Game.GetRandom(PlayersPerDuel)];
         }
 
         #endregion PartyMode implementation

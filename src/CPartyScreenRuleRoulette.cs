@@ -22,9 +22,9 @@ namespace VocaluxeLib.PartyModes.RuleRoulette
         /// <summary>
         /// Two slots, one per duelling player, indexed in step with Scores and Awarded.
         /// </summary>
-        public CRoulettePlayer[] Players = new CRoulettePlayer[2];
-        public int[] Scores = new int[2];
-        public int[] Awarded = new int[2];
+        public CRoulettePlayer[] Players = new CRoulettePlayer[CPartyModeRuleRoulette.PlayersPerDuel];
+        public int[] Scores = new int[CPartyModeRuleRoulette.PlayersPerDuel];
+        public int[] Awarded = new int[CPartyModeRuleRoulette.PlayersPerDuel];
     }
 
     public abstract class CPartyScreenRuleRoulette : CMenuParty

@@ -111,8 +111,8 @@ namespace VocaluxeLib.PartyModes.RuleRoulette
             base.LoadTheme(xmlPath);
 
             _Cards = new List<CWheelCard>();
-            // There are 12 card slots, so only the first 12 rules of the wheel can get a card.
-            for (var i = 0; i < 12; i++)
+            // One card slot for each segment the largest wheel can have.
+            for (var i = 0; i < CPartyModeRuleRoulette.MaxRulesOnWheel; i++)
             {
                 var card = new CWheelCard
                 {
