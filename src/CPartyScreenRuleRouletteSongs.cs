@@ -8,7 +8,7 @@ namespace VocaluxeLib.PartyModes.RuleRoulette
     /// </summary>
     class CPartyScreenRuleRouletteSongs : CMenuPartySongSelection
     {
-        private CPartyModeRuleRoulette _PartyMode;
+        private new CPartyModeRuleRoulette _PartyMode;
 
         protected override int _ScreenVersion
         {
